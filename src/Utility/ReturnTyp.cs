@@ -1,0 +1,11 @@
+namespace NORSAVEX.Utility
+{
+    /// <summary>
+    /// Success is the default value, so an unset field reads as success.
+    /// </summary>
+    public enum ReturnTyp
+    {
+        Success,
+        Fail
+    }
+}
