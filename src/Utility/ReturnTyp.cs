@@ -6,6 +6,6 @@ namespace NORSAVEX.Utility
     public enum ReturnTyp
     {
         Success,
-        Fail
+        GeneralFailure
     }
 }

@@ -157,12 +157,12 @@ namespace NORSAVEX.ViewModel
         public bool IsError
         {
             get => _isError;
-            // Assigning IsError always replaces TaskStatus with Failed or Normal, overriding any
+            // Assigning IsError always replaces TaskStatus with Error or Normal, overriding any
             // status set just before it.
             private set
             {
                 _isError = value;
-                TaskStatus = _isError ? TaskStatus.Failed : TaskStatus.Normal;
+                TaskStatus = _isError ? TaskStatus.Error : TaskStatus.Normal;
             }
         }
 
@@ -189,7 +189,7 @@ namespace NORSAVEX.ViewModel
                 }
 
                 var path = new PlatformPath(this._rawData.DisplayName, this._rawData.Path64, this._rawData.Path86);
-                if (ControlBuildManager.Current.TryCreate(path, out var control))
+                if (ControlBuildManager.Current.TryCreate(path, out IFirmwareControl control))
                 {
                     this._control = control;
                     IsValidDll = true;

@@ -416,7 +416,7 @@ namespace NORSAVEX.ViewModel
                                                Hub.PackageVersion,
                                                DebugerConditional.Current.IsUnitTest,
                                                Hub.SkipMatchModelName,
-                                               IsCheckForceAll))
+                                               IsFoceAll))
                         {
                             #region Success Processing
                             // ready to init FW Devices
