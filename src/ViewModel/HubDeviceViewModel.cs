@@ -117,7 +117,6 @@ namespace NORSAVEX.ViewModel
             if (isUnitTest)
                 return;
 
-            OnMessage("Waking the firmware components...");
             if (ControlBuildManager.Current.TryCreate(_setting.TurnOnControl.ToPlatform(), out ITurnOnControl control) &&
                 !await Task.Run(() => control.TurnOnFirmware()))
                 LoggerHost.Current.Logger.Error("Fail to turn the firmware components on.");

@@ -1,4 +1,8 @@
 using NORSAVEX.Utility;
+using Xunit;
+
+// The logger, like the program's other singletons, is one for the process: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace NORSAVEX.Tests
 {
