@@ -58,13 +58,13 @@ namespace NORSAVEX.Utility
 
         private class UnmanagedTurnOnControl : ITurnOnControl
         {
-            private delegate bool HPFI_TurnOnFirmware();
+            private delegate bool LibTurnOnFirmware();
 
-            private readonly HPFI_TurnOnFirmware _turnOn;
+            private readonly LibTurnOnFirmware _turnOn;
 
             public UnmanagedTurnOnControl(UnmanagedLibLoader loader)
             {
-                _turnOn = loader.GetFunction<HPFI_TurnOnFirmware>();
+                _turnOn = loader.GetFunction<LibTurnOnFirmware>();
             }
 
             public bool TurnOnFirmware()
