@@ -99,7 +99,7 @@ namespace NORSAVEX.Utility
         {
             try
             {
-                object targetValue = Convert.ChangeType(value, Enum.GetUnderlyingType(value.GetType()));
+                object targetValue = Convert.ChangeType(value, Enum.GetUnderlyingType(typeof(HPFI_RESULT)));
                 result = (HPFI_RESULT)Enum.ToObject(typeof(HPFI_RESULT), targetValue);
                 return true;
             }
@@ -404,11 +404,11 @@ namespace NORSAVEX.Utility
                         throw;
                     }
                 }
-                await Task.Delay(delayTimeValue).ConfigureAwait(false);
-                if (i >= maxTries)
+                if (i >= maxTries - 1)
                 {
                     break;
                 }
+                await Task.Delay(delayTimeValue).ConfigureAwait(false);
             }
             return result;
         }
@@ -444,11 +444,11 @@ namespace NORSAVEX.Utility
                         throw;
                     }
                 }
-                await Task.Delay(delayTimeValue).ConfigureAwait(false);
-                if (i >= maxTries)
+                if (i >= maxTries - 1)
                 {
                     break;
                 }
+                await Task.Delay(delayTimeValue).ConfigureAwait(false);
             }
             return result;
         }        

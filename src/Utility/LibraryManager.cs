@@ -67,9 +67,8 @@ namespace NORSAVEX.Utility
             {
                 return Assembly.LoadFrom(result);
             }
-            // Throwing here, instead of returning null, surfaces the failure inside the loading
-            // call.
-            throw new Exception($"'{name}' Not found");
+            // Null lets the runtime go on with its own fallback or its FileNotFoundException.
+            return null;
         }
 
         #region 動態函式庫的載入方法
@@ -92,13 +91,14 @@ namespace NORSAVEX.Utility
                     if(libPtr != IntPtr.Zero)
                     {
                         var entity = new UnmanagedLibEntity(libPtr, path);
-                        // If another thread added the same path first, this returns false and the
-                        // new handle is not released or returned.
-                        if(_unmanagedLibDic.TryAdd(path, entity))
+                        // If another thread added the same path first, the new handle is released and
+                        // the one added is returned.
+                        if(!_unmanagedLibDic.TryAdd(path, entity))
                         {
-                            libEntity = entity;
-                            result = true;
+                            entity.Dispose();
                         }
+                        libEntity = _unmanagedLibDic[path];
+                        result = true;
                     }
                     else
                     {

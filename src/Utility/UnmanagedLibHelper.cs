@@ -63,10 +63,10 @@ namespace NORSAVEX.Utility
 
 
         /// <summary>
-        /// Window handle and message arguments are declared as 32-bit ints here.
+        /// Window handle, wParam, lParam and the result are pointer-sized, as in a 64-bit process.
         /// </summary>
         [DllImport("user32.dll", SetLastError = true)]
-        public static extern int CallWindowProc(IntPtr lpPrevWndFunc, Int32 hwnd, Int32 MSG, Int32 wParam, Int32 lParam);
+        public static extern IntPtr CallWindowProc(IntPtr lpPrevWndFunc, IntPtr hwnd, Int32 MSG, IntPtr wParam, IntPtr lParam);
 
         #region X64
         /// <summary>

@@ -214,7 +214,7 @@ namespace NORSAVEX.ViewModel
                 {
                     // There is a chance that the device need some time to wake up. add delay
                     await AssemblyExtension.DelayAsync(this._rawData.TurnOnDelay);
-                    // After the initial wait, the call is retried up to MaxTries times with
+                    // After the initial wait, the call is tried up to MaxTries times in all, with
                     // TurnOnDelay between attempts. Each attempt is bounded by InitialTimeout.
                     IsError = !await AssemblyExtension.RetryOnFaultAsync(() => AssemblyExtension.WaitAsync(() => Task.Run(() => IsValidDll ? this._control.InitializeDevice() : false), this._rawData.InitialTimeout), Settings.Default.MaxTries, this._rawData.TurnOnDelay);
                 }
@@ -338,6 +338,8 @@ namespace NORSAVEX.ViewModel
                 LoggerHost.Current.Logger.Error($"Fail to {methodName} [{this._rawData.DisplayName}]. {HPFI_RESULT.HPFI_RESULT_TIMEOUT}");
             }
 
+            // Set first, so that the warning below keeps its TaskStatus.
+            IsError = info.IsError;
             if (info.Result == HPFI_RESULT.HPFI_RESULT_SUCCESS)
             {
                 InstalledFWVersion = info.FWVersion == null || !info.FWVersion.IsVaild
@@ -348,7 +350,7 @@ namespace NORSAVEX.ViewModel
                 // unexpected-version warning when the packaged version differs from the configured
                 // one.
                 UpdateVersionState(InstalledFWVersion, FWVersion);
-                if (this._rawData.Version.CompareTo(this.FWVersion.Version) != 0)
+                if (this.FWVersion != null && this._rawData.Version.CompareTo(this.FWVersion.Version) != 0)
                 {
                     Status = string.Format(LanguageProvider.Current["Error_UnexpectedVersion"], this._rawData.Version);
                     TaskStatus = TaskStatus.Warming;
@@ -361,7 +363,6 @@ namespace NORSAVEX.ViewModel
                 CustomerMessage = info.ErrorMsg;
             }
 
-            IsError = info.IsError;
             return !info.IsError;
         }
 
@@ -473,7 +474,7 @@ namespace NORSAVEX.ViewModel
 
                 case HPFI_RESULT.HPFI_RESULT_VERSION_UNAVAILABLE:
                     Environment.ExitCode = 101;
-                    msg = LanguageProvider.Current["Error_UnexpectedVersion"];
+                    msg = LanguageProvider.Current["Error_VersionUnavailable"];
                     break;
             }
 

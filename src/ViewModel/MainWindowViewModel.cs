@@ -246,6 +246,11 @@ namespace NORSAVEX.ViewModel
             {
                 TaskStatus = TaskStatus.Error;
                 CurrentStatus = LanguageProvider.Current["Status_InstallFailed"];
+                // A row's failure may have set its own code already; otherwise the exit shows failure.
+                if (Environment.ExitCode == 0)
+                {
+                    Environment.ExitCode = (int)UpdateCapacityExitCode.ERROR_FAILED;
+                }
             }
             else
             {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using NORSAVEX.Model;
 using NORSAVEX.Utility;
 using Xunit;
@@ -60,6 +61,13 @@ namespace NORSAVEX.Tests
         }
 
         [Fact]
+        public void PluginResultsAreReadByNumber()
+        {
+            Assert.True(((object)7).TryGetEnumValue(out HPFI_RESULT result));
+            Assert.Equal(HPFI_RESULT.HPFI_RESULT_VERSION_UNAVAILABLE, result);
+        }
+
+        [Fact]
         public void AMissingLibraryGivesNoControl()
         {
             var missing = new PlatformPath("Missing", "Firmware/Missing.dll", "Firmware/Missing.dll");
@@ -68,6 +76,10 @@ namespace NORSAVEX.Tests
             Assert.Null(control);
             Assert.False(ControlBuildManager.Current.TryCreate(missing, out ITurnOnControl turnOn));
             Assert.Null(turnOn);
+
+            // An assembly that is nowhere is left to the runtime's own fallback.
+            Assert.NotNull(LibraryManager.Current);
+            Assert.Throws<FileNotFoundException>(() => Assembly.Load("Missing.Assembly"));
         }
     }
 }
