@@ -438,42 +438,42 @@ namespace NORSAVEX.ViewModel
             switch (result)
             {
                 case HPFI_RESULT.HPFI_RESULT_DEVICE_DRIVER_MISSING:
-                    Environment.ExitCode = 101;
+                    Environment.ExitCode = (int)UpdateCapacityExitCode.ERROR_FAILED;
                     msg = LanguageProvider.Current["Error_DriverMissing"];
                     break;
 
                 case HPFI_RESULT.HPFI_RESULT_DEVICE_DRIVER_OUT_OF_DATE:
-                    Environment.ExitCode = 105;
+                    Environment.ExitCode = (int)UpdateCapacityExitCode.OUTOFDATE_PACKAGE;
                     msg = LanguageProvider.Current["Error_DriverOutOfDate"];
                     break;
 
                 case HPFI_RESULT.HPFI_RESULT_DEVICE_NOT_CONNECTED:
-                    Environment.ExitCode = 104;
+                    Environment.ExitCode = (int)UpdateCapacityExitCode.ERROR_CANNOT_CONNECT_DEVICE;
                     msg = LanguageProvider.Current["Error_NotConnected"];
                     break;
 
                 case HPFI_RESULT.HPFI_RESULT_FAILED:
-                    Environment.ExitCode = 104;
+                    Environment.ExitCode = (int)UpdateCapacityExitCode.ERROR_CANNOT_CONNECT_DEVICE;
                     msg = LanguageProvider.Current["Error_ReadInstalled_Failed"];
                     break;
 
                 case HPFI_RESULT.HPFI_RESULT_PACKAGED_FIRMWARE_MISSING:
-                    Environment.ExitCode = 101;
+                    Environment.ExitCode = (int)UpdateCapacityExitCode.ERROR_FAILED;
                     msg = LanguageProvider.Current["Error_ReadPackaged_FirmwareMissing"];
                     break;
 
                 case HPFI_RESULT.HPFI_RESULT_PREREQUISITE_NEEDED:
-                    Environment.ExitCode = 101;
+                    Environment.ExitCode = (int)UpdateCapacityExitCode.ERROR_FAILED;
                     msg = LanguageProvider.Current["Error_ReadInstalled_Prereq"];
                     break;
 
                 case HPFI_RESULT.HPFI_RESULT_TIMEOUT:
-                    Environment.ExitCode = 101;
+                    Environment.ExitCode = (int)UpdateCapacityExitCode.ERROR_FAILED;
                     msg = LanguageProvider.Current["Error_Timeout"];
                     break;
 
                 case HPFI_RESULT.HPFI_RESULT_VERSION_UNAVAILABLE:
-                    Environment.ExitCode = 101;
+                    Environment.ExitCode = (int)UpdateCapacityExitCode.ERROR_FAILED;
                     msg = LanguageProvider.Current["Error_VersionUnavailable"];
                     break;
             }

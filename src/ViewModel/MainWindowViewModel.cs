@@ -407,7 +407,7 @@ namespace NORSAVEX.ViewModel
                 // check the status of the files
                 if (!DebugerConditional.Current.IsDebug && !FileValidator.Current.VerifyFiles())
                 {
-                    HandleError(LanguageProvider.Current["Error_Configuration"], 102, true);
+                    HandleError(LanguageProvider.Current["Error_Configuration"], (int)UpdateCapacityExitCode.ERROR_WRONG_XML_PACKAGE, true);
                 }
                 else
                 {
