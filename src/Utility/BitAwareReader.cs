@@ -54,14 +54,14 @@ namespace NORSAVEX.Utility
             // Pads to 8 bytes so the two 32-bit halves can always be assembled.
             Array.Resize(ref dataSource, 8);
 
-            var num1 = (uint)(dataSource[0] | dataSource[1] << 8 | dataSource[2] << 16 | dataSource[3] << 24);
-            var num2 = (uint)(dataSource[4] | dataSource[5] << 8 | dataSource[6] << 16 | dataSource[7] << 24);
-            ulong num3 = (ulong)num2 << 32 | num1;
-            if (bitsOffset > 0) num3 >>= bitsOffset;
+            var low = (uint)(dataSource[0] | dataSource[1] << 8 | dataSource[2] << 16 | dataSource[3] << 24);
+            var high = (uint)(dataSource[4] | dataSource[5] << 8 | dataSource[6] << 16 | dataSource[7] << 24);
+            ulong value = (ulong)high << 32 | low;
+            if (bitsOffset > 0) value >>= bitsOffset;
             bitCounts = 64 - bitCounts;
             // Shifting left then right clears everything above the lowest bitCounts bits.
-            num3 = num3 << bitCounts >> bitCounts;
-            return num3;
+            value = value << bitCounts >> bitCounts;
+            return value;
         }
     }
 }

@@ -55,10 +55,10 @@ namespace NORSAVEX.Utility
             // A null result makes VerifyFiles fail with errors set to null, not an empty array.
             return null;
         }
-        public bool VerifyFiles(string rootRoot, string keyFile, string[] pattern, out string[] errors)
+        public bool VerifyFiles(string rootPath, string keyFile, string[] pattern, out string[] errors)
         {
-            var rootPath = Path.Combine(rootRoot, keyFile);
-            var privateKey = GetKey(rootPath);
+            var keyPath = Path.Combine(rootPath, keyFile);
+            var privateKey = GetKey(keyPath);
             // A missing or empty key file fails verification before any file is checked.
             if(string.IsNullOrEmpty(privateKey))
             {
@@ -70,7 +70,7 @@ namespace NORSAVEX.Utility
                 var errorList = new System.Collections.Generic.List<string>();
                 // Searches subdirectories too. A file matching both patterns would be checked
                 // twice, and .ocisign files are skipped because neither pattern matches them.
-                var rawFiles = pattern.SelectMany(p=>Directory.GetFiles(rootRoot, p, SearchOption.AllDirectories)).ToArray();
+                var rawFiles = pattern.SelectMany(p=>Directory.GetFiles(rootPath, p, SearchOption.AllDirectories)).ToArray();
                 foreach(var rawFilePath in rawFiles)
                 {
                     // Each file's signature is expected beside it, as the same name with

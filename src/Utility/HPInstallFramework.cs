@@ -71,15 +71,15 @@ namespace NORSAVEX.Utility
             // missing or mistyped value.
             if(IsValid &&
                 _firmwareInfoType.TryGetValue(instance, nameof(FirmwareResult.Name), out string name) &&
-                _firmwareInfoType.TryGetValue(instance, nameof(FirmwareResult.Result), out object result1EnumValue) &&
-                result1EnumValue.TryGetEnumValue(out HPFI_RESULT result1) &&
-                _firmwareInfoType.TryGetValue(instance, nameof(FirmwareResult.Version), out object version1) &&
-                TryConverterFrom(version1, out FWVersion version) &&
+                _firmwareInfoType.TryGetValue(instance, nameof(FirmwareResult.Result), out object resultValue) &&
+                resultValue.TryGetEnumValue(out HPFI_RESULT resultCode) &&
+                _firmwareInfoType.TryGetValue(instance, nameof(FirmwareResult.Version), out object versionValue) &&
+                TryConverterFrom(versionValue, out FWVersion version) &&
                 _firmwareInfoType.TryGetValue(instance, nameof(FirmwareResult.Date), out DateTime date) &&
                 _firmwareInfoType.TryGetValue(instance, nameof(FirmwareResult.ErrorMsg), out string error)
                 )
             {
-                result = new FirmwareResult(name, result1, version, date, error);
+                result = new FirmwareResult(name, resultCode, version, date, error);
                 return true;
             }
             else
@@ -97,11 +97,11 @@ namespace NORSAVEX.Utility
                 _firmwareVersionType.TryGetValue(instance, nameof(FWVersion.VersionValue.Minor), out int minor) &&
                 _firmwareVersionType.TryGetValue(instance, nameof(FWVersion.VersionValue.Build), out int build) &&
                 _firmwareVersionType.TryGetValue(instance, nameof(FWVersion.VersionValue.Revision), out int revision) &&
-                _firmwareVersionType.TryGetValue(instance, "Optional", out int target)
+                _firmwareVersionType.TryGetValue(instance, "Optional", out int optional)
                 )
             {
                 // Version throws if any component is negative.
-                version = new FWVersion(new Version(major, minor, build, revision), target);
+                version = new FWVersion(new Version(major, minor, build, revision), optional);
                 return true;
             }
             else

@@ -108,25 +108,25 @@ namespace NORSAVEX.Utility
         /// </summary>
         public static HPFI_FIRMWARE_INFO_X86 CreateInstanceX86(int interfaceVersion, bool forceInstall = false, Version version = null)
         {
-            var hub = new HPFI_FIRMWARE_INFO_X86();
-            hub.cbSize = (uint)Marshal.SizeOf(typeof(HPFI_FIRMWARE_INFO_X86));
+            var result = new HPFI_FIRMWARE_INFO_X86();
+            result.cbSize = (uint)Marshal.SizeOf(typeof(HPFI_FIRMWARE_INFO_X86));
             switch(interfaceVersion)
             {
                 case 1:
                     // Same 4-byte reduction for interface version 1.
-                    hub.cbSize -= (UInt32)Marshal.SizeOf(typeof(Int32));
+                    result.cbSize -= (UInt32)Marshal.SizeOf(typeof(Int32));
                     break;
                 default:
-                    hub.bForceInstall = Convert.ToInt32(forceInstall);
+                    result.bForceInstall = Convert.ToInt32(forceInstall);
                     break;
             }
             if(version != null)
             {
-                hub.version = version.ToFWVersion();
+                result.version = version.ToFWVersion();
             }
-            hub.szErrMsg = string.Empty;
-            hub.szName = string.Empty;
-            return hub;
+            result.szErrMsg = string.Empty;
+            result.szName = string.Empty;
+            return result;
         }
         #endregion
 

@@ -12,20 +12,20 @@ namespace NORSAVEX.Utility
         {
             const string naText = "NotApplicable";
             // Localised "NotApplicable" text, or the key itself if missing.
-            var naOriRes = LanguageProvider.Current[naText];
+            var notApplicable = LanguageProvider.Current[naText];
 
-            if(value is FWVersion version)
+            if(value is FWVersion fwVersion)
             {
                 // Pattern matching already excludes null, so the null fallbacks here never apply.
-                return version?.ToString() ?? naOriRes;
+                return fwVersion?.ToString() ?? notApplicable;
             }
-            else if(value is Version version1)
+            else if(value is Version version)
             {
-                return version1?.ToString() ?? naOriRes;
+                return version?.ToString() ?? notApplicable;
             }
             else
             {
-                return naOriRes;
+                return notApplicable;
             }
         }
 
