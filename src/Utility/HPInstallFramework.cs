@@ -85,7 +85,7 @@ namespace NORSAVEX.Utility
             else
             {
                 // Failure returns the shared Empty value, not null.
-                result = NORSAVEX.Model.FirmwareResult.Empty;
+                result = FirmwareResult.Empty;
                 return false;
             }
         }

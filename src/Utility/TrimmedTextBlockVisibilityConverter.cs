@@ -20,7 +20,7 @@ namespace NORSAVEX.Utility
 
             // Visible only when the laid-out width is smaller than the full text, meaning the text
             // is trimmed.
-            if(((FrameworkElement)value).ActualWidth < ((FrameworkElement)value).DesiredSize.Width)
+            if(element.ActualWidth < element.DesiredSize.Width)
                 return Visibility.Visible;
 
             return Visibility.Collapsed;

@@ -235,8 +235,7 @@ namespace NORSAVEX.ViewModel
             catch (TimeoutException)
             {
                 Status = StatusResult(HPFI_RESULT.HPFI_RESULT_TIMEOUT);
-                var methodName = nameof(InitializeDevice);
-                LoggerHost.Current.Logger.Error($"Fail to {methodName} [{this._rawData.DisplayName}]. {HPFI_RESULT.HPFI_RESULT_TIMEOUT}");
+                LoggerHost.Current.Logger.Error($"Fail to {nameof(InitializeDevice)} [{this._rawData.DisplayName}]. {HPFI_RESULT.HPFI_RESULT_TIMEOUT}");
                 IsError = true;
             }
 
@@ -271,8 +270,7 @@ namespace NORSAVEX.ViewModel
             catch (TimeoutException)
             {
                 Status = StatusResult(HPFI_RESULT.HPFI_RESULT_TIMEOUT);
-                var methodName = nameof(FinalizeDevice);
-                LoggerHost.Current.Logger.Error($"Fail to {methodName} [{this._rawData.DisplayName}]. {HPFI_RESULT.HPFI_RESULT_TIMEOUT}");
+                LoggerHost.Current.Logger.Error($"Fail to {nameof(FinalizeDevice)} [{this._rawData.DisplayName}]. {HPFI_RESULT.HPFI_RESULT_TIMEOUT}");
                 IsError = true;
             }
 
@@ -295,8 +293,7 @@ namespace NORSAVEX.ViewModel
             catch (TimeoutException)
             {
                 info = new FirmwareResult(HPFI_RESULT.HPFI_RESULT_TIMEOUT);
-                var methodName = nameof(GetPackagedFirmwareInfo);
-                LoggerHost.Current.Logger.Error($"Fail to {methodName} [{this._rawData.DisplayName}]. {HPFI_RESULT.HPFI_RESULT_TIMEOUT}");
+                LoggerHost.Current.Logger.Error($"Fail to {nameof(GetPackagedFirmwareInfo)} [{this._rawData.DisplayName}]. {HPFI_RESULT.HPFI_RESULT_TIMEOUT}");
             }
 
             // On any other result FWVersion keeps its previous value.
@@ -334,8 +331,7 @@ namespace NORSAVEX.ViewModel
             catch (TimeoutException)
             {
                 info = new FirmwareResult(HPFI_RESULT.HPFI_RESULT_TIMEOUT);
-                var methodName = nameof(GetInstalledFirmwareInfo);
-                LoggerHost.Current.Logger.Error($"Fail to {methodName} [{this._rawData.DisplayName}]. {HPFI_RESULT.HPFI_RESULT_TIMEOUT}");
+                LoggerHost.Current.Logger.Error($"Fail to {nameof(GetInstalledFirmwareInfo)} [{this._rawData.DisplayName}]. {HPFI_RESULT.HPFI_RESULT_TIMEOUT}");
             }
 
             // Set first, so that the warning below keeps its TaskStatus.
@@ -380,8 +376,7 @@ namespace NORSAVEX.ViewModel
             catch (TimeoutException)
             {
                 info = new FirmwareResult(HPFI_RESULT.HPFI_RESULT_TIMEOUT);
-                var methodName = nameof(Install);
-                LoggerHost.Current.Logger.Error($"Fail to {methodName} [{this._rawData.DisplayName}]. {HPFI_RESULT.HPFI_RESULT_TIMEOUT}");
+                LoggerHost.Current.Logger.Error($"Fail to {nameof(Install)} [{this._rawData.DisplayName}]. {HPFI_RESULT.HPFI_RESULT_TIMEOUT}");
             }
 
             Status = StatusResult(info.Result);
